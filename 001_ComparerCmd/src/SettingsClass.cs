@@ -124,9 +124,7 @@ namespace ComparerCmd
                             string pluglocation = inifile.GetString("Plugins", "Path" + a.ToString(), "");
                             if (!pluglocation.Equals(""))
                             {
-                                string ExePath = Assembly.GetExecutingAssembly().Location;
-                                ExePath = ExePath.Remove(ExePath.LastIndexOf("\\"));
-                                pluglocation = pluglocation.Replace("%APP_PATH%", ExePath);
+                                pluglocation = AppPathToExe(pluglocation);
 
                                 string fields = inifile.GetString("Plugins", "Fields" + a.ToString(), "*");
                                 plugins.Add(new Plug(pluglocation, ext, fields));

@@ -52,7 +52,7 @@ namespace FARRTunes
 
                 m_CurrentList = null;
 
-                m_ResultsAvailableState = FARRPlugin.FARRPluginBase.EResultsAvailableState.StaticResults;
+                m_ResultsAvailableState = FARRPlugin.FARRPluginBase.EResultsAvailableState.ItemResults;
                 foreach (FARRTunes.Lists.ActionsList action in m_ActionLists)
                 {
 
@@ -67,7 +67,7 @@ namespace FARRTunes
                         }
                     }
                 }
-                // With no matching list the state stays StaticResults and no change is announced.
+                // With no matching list the state stays ItemResults and no change is announced.
                 if (m_CurrentList != null)
                 {
                     m_ResultsAmount = m_CurrentList.GetActionsCount(SearchStringRaw);
@@ -77,7 +77,7 @@ namespace FARRTunes
                     }
                     else
                     {
-                        m_ResultsAvailableState = EResultsAvailableState.NoResults;
+                        m_ResultsAvailableState = EResultsAvailableState.None;
                     }
                     SearchStateChanged();
                 }
@@ -98,7 +98,7 @@ namespace FARRTunes
                 // message box.
                 m_CurrentList[ResultIndex].GetData(ref Caption, ref Group, ref PathItem, ref IconFile);
                 ResultPostProcessing = default(FARRPlugin.FARRPluginBase.EResultPostProcessing);
-                EntryType = FARRPlugin.FARRPluginBase.EEntryType.Simple;
+                EntryType = FARRPlugin.FARRPluginBase.EEntryType.Plugin;
             }
             catch (Exception e)
             {

@@ -13,8 +13,8 @@ namespace FARRTunes
             VersionString = GetValueFromDCUpdate(EDCUpdateValues.Version);
             ReleaseDateString = "Dec 25rd, 2007";
             Author = "Sam Carter (Icons by: FastIcon.com)";
-            HomepageURL = GetValueFromDCUpdate(EDCUpdateValues.HomepageURL);
-            UpdateURL = GetValueFromDCUpdate(EDCUpdateValues.UpdateURL);
+            HomepageURL = GetValueFromDCUpdate(EDCUpdateValues.WebPage);
+            UpdateURL = GetValueFromDCUpdate(EDCUpdateValues.UpdateFile);
             ShortDescription = "Lets you use enviorment variables in FARR";
             LongDescription = "Lets you use enviorment variables in FARR";
             IconFilename = "farrtunes.ico";
@@ -29,10 +29,10 @@ namespace FARRTunes
 
         protected override void SetFeatureParamaters(Dictionary<EWantFeatures, bool> FeatureDictionary)
         {
-            // These features are needed for SearchEnds and the static result list to be used.
-            FeatureDictionary[EWantFeatures.SearchStateChanged] = true;
-            FeatureDictionary[EWantFeatures.SearchEnds] = true;
-            FeatureDictionary[EWantFeatures.UseStaticResults] = true;
+            // Searches matching DefaultRegex, explicit searches and this plugin's triggers are wanted.
+            FeatureDictionary[EWantFeatures.SearchInputRegex] = true;
+            FeatureDictionary[EWantFeatures.SearchInputExplicit] = true;
+            FeatureDictionary[EWantFeatures.TryHandleTrigger] = true;
         }
 
         public override void SearchEnds()

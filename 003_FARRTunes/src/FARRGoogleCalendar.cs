@@ -31,8 +31,8 @@ namespace FARRTunes
             VersionString = base.GetValueFromDCUpdate(FARRPluginBase.EDCUpdateValues.Version);
             ReleaseDateString = "Dec 25rd, 2007";
             Author = "Galmeno Ralnoza (Icons by: FastIcon.com)";
-            HomepageURL = base.GetValueFromDCUpdate(FARRPluginBase.EDCUpdateValues.ProjectWebsite);
-            UpdateURL = base.GetValueFromDCUpdate(FARRPluginBase.EDCUpdateValues.UpdateURL);
+            HomepageURL = base.GetValueFromDCUpdate(FARRPluginBase.EDCUpdateValues.WebPage);
+            UpdateURL = base.GetValueFromDCUpdate(FARRPluginBase.EDCUpdateValues.UpdateFile);
             ShortDescription = "Lets you use Google calendar in FARR";
             LongDescription = "Lets you use Google calendar in FARR";
             IconFilename = "icon.ico";
@@ -48,10 +48,10 @@ namespace FARRTunes
 
         protected override void SetFeatureParamaters(Dictionary<FARRPluginBase.EWantFeatures, bool> FeatureDictionary)
         {
-            // These flags make the launcher call LockResults, UnlockResults and SearchEnds below.
-            FeatureDictionary[FARRPluginBase.EWantFeatures.UnlockResultsNeeded] = true;
-            FeatureDictionary[FARRPluginBase.EWantFeatures.LockResultsNeeded] = true;
-            FeatureDictionary[FARRPluginBase.EWantFeatures.NeedSearchesEnding] = true;
+            // Searches matching DefaultRegex, explicit searches and this plug-in's triggers are wanted.
+            FeatureDictionary[FARRPluginBase.EWantFeatures.SearchInputRegex] = true;
+            FeatureDictionary[FARRPluginBase.EWantFeatures.SearchInputExplicit] = true;
+            FeatureDictionary[FARRPluginBase.EWantFeatures.TryHandleTrigger] = true;
         }
 
         public override void SearchEnds()
@@ -125,7 +125,7 @@ namespace FARRTunes
                 ClearTemporaryItems();
                 m_CurrentList = null;
 
-                m_ResultsAvailableState = EResultsAvailableState.ResultsNow;
+                m_ResultsAvailableState = EResultsAvailableState.ItemResults;
 
                 // When several activator patterns match, the longest pattern wins. For "gcal add
                 // lunch", "^gcal add {0,1}" beats any shorter "^gcal" pattern.
@@ -153,10 +153,10 @@ namespace FARRTunes
                     }
                     else
                     {
-                        m_ResultsAvailableState = EResultsAvailableState.NoResults;
+                        m_ResultsAvailableState = EResultsAvailableState.None;
                     }
 
-                    // Only reported when a list matched; otherwise the state stays ResultsNow with
+                    // Only reported when a list matched; otherwise the state stays ItemResults with
                     // no items.
                     SearchStateChanged();
                 }
@@ -181,8 +181,8 @@ namespace FARRTunes
                 m_CurrentList[ResultIndex].GetData(ref Caption, ref Group,
                                                ref PathItem, ref IconFile);
 
-                ResultPostProcessing = EResultPostProcessing.NoPostProcessing;
-                EntryType = EEntryType.PluginCommand;
+                ResultPostProcessing = EResultPostProcessing.ImmediateDisplay;
+                EntryType = EEntryType.Plugin;
             }
             catch (Exception e)
             {

@@ -5,7 +5,7 @@ using System.Reflection;
 using FARRPlugin;
 using System.Windows.Forms;
 
-class FARRPluginRCW
+public class FARRPluginRCW
 {
     // The plugin we instantiate as soon as our dll is loaded by FARR.
     // All functions from FARR are tunneled through this object.
@@ -16,6 +16,15 @@ class FARRPluginRCW
     /// </summary>
     public static String AssemblyFolder = null;
     static bool m_LoadedPlugin = false;
+    /// <summary>
+    /// The launcher hands its callbacks over before its init: one told that the search state
+    /// changed, one that runs a launcher command with its value.
+    /// </summary>
+    public static void MyPlugin_SetCallbacks(FARRPluginBase.SearchStateChangedCallback SearchStateChanged, FARRPluginBase.ExecuteCommandCallback ExecuteCommand)
+    {
+        FARRPluginBase.m_SearchStateChangedCallback = SearchStateChanged;
+        FARRPluginBase.m_ExecuteCommandCallback = ExecuteCommand;
+    }
     /// <summary>
     /// Loading is deferred to the first init call; if loading failed, PluginRCW stays null and Init
     /// throws here.

@@ -55,11 +55,11 @@ namespace FARRTunes
         protected override void SetGeneralInfoParameters(ref string DisplayName, ref string VersionString, ref string ReleaseDateString, ref string Author, ref string HomepageURL, ref string UpdateURL, ref string ShortDescription, ref string LongDescription, ref string AdvConfigString, ref string ReadMeString, ref string IconFilename)
         {
             DisplayName = "FARR iTunes";
-            VersionString = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.version);
+            VersionString = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.Version);
             ReleaseDateString = "Dec 25rd, 2007";
             Author = "John Smith (Icons by: FastIcon.com)";
-            HomepageURL = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.homepage);
-            UpdateURL = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.updateurl);
+            HomepageURL = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.WebPage);
+            UpdateURL = GetValueFromDCUpdate(FARRPlugin.FARRPluginBase.EDCUpdateValues.UpdateFile);
             ShortDescription = "Control iTunes from FARR";
             LongDescription = "Control iTunes from FARR";
             IconFilename = "farrtunes.ico";
@@ -75,10 +75,10 @@ namespace FARRTunes
 
         protected override void SetFeatureParamaters(Dictionary<FARRPlugin.FARRPluginBase.EWantFeatures, bool> FeatureDictionary)
         {
-            // Auto-search makes the plug-in receive each keystroke without an explicit keyword
-            // trigger.
-            FeatureDictionary[FARRPlugin.FARRPluginBase.EWantFeatures.WantAutoSearch] = true;
-            FeatureDictionary[FARRPlugin.FARRPluginBase.EWantFeatures.WantOnClose] = true;
+            // Every search reaches the plug-in without an explicit keyword trigger, and it handles
+            // the triggers of its own results.
+            FeatureDictionary[FARRPlugin.FARRPluginBase.EWantFeatures.SearchInputAll] = true;
+            FeatureDictionary[FARRPlugin.FARRPluginBase.EWantFeatures.TryHandleTrigger] = true;
         }
 
         public override void SearchEnds()
@@ -125,7 +125,7 @@ namespace FARRTunes
 
                 // Without a match, m_CurrentList stays null and SearchStateChanged is not raised.
                 m_CurrentList = null;
-                m_ResultsAvailableState = EResultsAvailableState.Exist;
+                m_ResultsAvailableState = EResultsAvailableState.ItemResults;
                 foreach (Lists.ActionsList actionlist in m_ActionLists)
                 {
                     // The longest matching trigger wins. For "tns current rate 3", the patterns
@@ -170,8 +170,8 @@ namespace FARRTunes
             {
                 // ResultIndex indexes the filtered list built in SearchBegins.
                 m_CurrentList[ResultIndex].GetData(ref Caption, ref Group, ref PathItem, ref IconFile);
-                ResultPostProcessing = EResultPostProcessing.None;
-                EntryType = EEntryType.Generated;
+                ResultPostProcessing = EResultPostProcessing.ImmediateDisplay;
+                EntryType = EEntryType.Plugin;
             }
             catch (System.Runtime.InteropServices.COMException)
             {

@@ -23,14 +23,12 @@ namespace FARRTunes.Lists
 
         public virtual int GetActionsCount(string KeyKeywords)
         {
-            // Matching is against the lowercased caption but the typed text is not lowercased, so
-            // typed capitals find nothing.
             KeyKeywords = GetSearch(KeyKeywords);
             foreach (Actions.ActionItem item in SourceList)
             {
                 // Results accumulate on this list; callers must clear it first, as SearchBegins
                 // does through ClearTemporaryItems.
-                if (item.Caption.ToLower().Contains(KeyKeywords))
+                if (item.Caption.ToLower().Contains(KeyKeywords.ToLower()))
                     Add(item);
             }
             return Count;
@@ -83,7 +81,7 @@ namespace FARRTunes.Lists
         {
             get
             {
-                return FARRPlugin.FARRPluginBase.EResultsAvailableState.StaticResults;
+                return FARRPlugin.FARRPluginBase.EResultsAvailableState.ItemResults;
             }
         }
     }

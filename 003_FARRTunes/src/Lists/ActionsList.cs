@@ -75,7 +75,7 @@ namespace FARRTunes.Lists
 
         public virtual FARRPlugin.FARRPluginBase.EResultsAvailableState ResultsType
         {
-            get { return FARRPlugin.FARRPluginBase.EResultsAvailableState.ResultsNow; }
+            get { return FARRPlugin.FARRPluginBase.EResultsAvailableState.ItemResults; }
         }
 
         public List<ActionItem> SourceList

@@ -31,7 +31,7 @@ namespace FARRTunes.Lists
             this.InitCache();
             
             //A first-time notice
-            if ( FARRGoogleCalendar.CalendarHelper.Options.CalendarURIs.Count == 0 ) {
+            if ( global::FARRGoogleCalendar.CalendarHelper.Options.CalendarURIs.Count == 0 ) {
                 string Notice = "It looks like it is the first time you're using FARRGoogleCalendar. "
                 + "Please configure the plugin before proceeding.";
                 MessageBox.Show(Notice);
@@ -44,7 +44,7 @@ namespace FARRTunes.Lists
         {
             //Refresh cache on the background, go async with what we have
             //Everything will be refreshed after the thread has done.
-            if ( FARRGoogleCalendar.OptionsForm.IsDataChanged ) {
+            if ( global::FARRGoogleCalendar.OptionsForm.IsDataChanged ) {
                 this.RefreshCache();
             }
             else if ( this.RefreshThread.ThreadState != ThreadState.Running ) {
@@ -64,7 +64,7 @@ namespace FARRTunes.Lists
             // refresh and leaves the old file in place.
             List<EventStruct> FeedContents = new List<EventStruct>() {};
             
-            foreach (CalendarURL Entry in FARRGoogleCalendar.CalendarHelper.Options.CalendarURIs) {
+            foreach (CalendarURL Entry in global::FARRGoogleCalendar.CalendarHelper.Options.CalendarURIs) {
                 Google.GData.Calendar.EventQuery GData = new EventQuery();
                 
                 //http://code.google.com/apis/calendar/data/1.0/developers_guide_dotnet.html#ListingEvents
@@ -76,7 +76,7 @@ namespace FARRTunes.Lists
                 GData.EndTime = System.DateTime.Now.AddDays(14);
                 GData.SortOrder = Google.GData.Calendar.CalendarSortOrder.ascending;
                 
-                EventFeed GFeed = FARRGoogleCalendar.CalendarHelper.Calendar.Query(GData);
+                EventFeed GFeed = global::FARRGoogleCalendar.CalendarHelper.Calendar.Query(GData);
                 
                 foreach (EventEntry Event in GFeed.Entries) {
                     EventStruct Entry2 = new EventStruct();

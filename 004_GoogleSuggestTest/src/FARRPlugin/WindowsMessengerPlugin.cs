@@ -42,8 +42,8 @@ namespace FARRPlugin
         protected override void
         SetFeatureParamaters(Dictionary<EWantFeatures, bool> FeatureDictionary)
         {
-            FeatureDictionary[EWantFeatures.SearchBegins] = true;
-            FeatureDictionary[EWantFeatures.SearchEnds] = true;
+            FeatureDictionary[EWantFeatures.SearchInputRegex] = true;
+            FeatureDictionary[EWantFeatures.SearchInputExplicit] = true;
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace FARRPlugin
         public override bool
         SearchBegins(string SearchStringRaw, string SearchStringKeyKeywords, bool ExplicitInvocation)
         {
-            m_ResultsAvailableState = EResultsAvailableState.Partial;
+            m_ResultsAvailableState = EResultsAvailableState.None;
             // An empty query makes Suggest return nothing, so this publishes a single blank entry
             // without a network request.
             PreformSearch("");
@@ -78,8 +78,8 @@ namespace FARRPlugin
             // The count is set only after the list is complete, because the host reads items by
             // index up to this amount.
             m_ResultsAmount = suggestions.Count;
-            m_ResultsAvailableState = EResultsAvailableState.Nocountchange;
-            m_SearchState = ESearchState.Processing;
+            m_ResultsAvailableState = EResultsAvailableState.ItemResults;
+            m_SearchState = ESearchState.Searching;
 
             SearchStateChanged();
         }
@@ -110,9 +110,9 @@ namespace FARRPlugin
              System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) +
                     @"\google.ico";
 
-            ResultPostProcessing = EResultPostProcessing.None;
+            ResultPostProcessing = EResultPostProcessing.ImmediateDisplay;
 
-            EntryType = EEntryType.Web;
+            EntryType = EEntryType.Url;
         }
 
         public override bool
@@ -126,6 +126,17 @@ namespace FARRPlugin
                 return true;
             }
 
+            return false;
+        }
+
+        /// <summary>
+        /// The results are web addresses that the launcher opens itself, so no trigger is taken.
+        /// </summary>
+        public override bool
+        ProcessTrigger(string Path, string Caption, string Group, int PluginId, int ThisPlugId,
+            int Score, EEntryType EntryType, out bool CloseAfterOperation)
+        {
+            CloseAfterOperation = true;
             return false;
         }
 

@@ -1,5 +1,3 @@
-using FARRTunesRCW;
-
 namespace FARRTunes.Actions;
 
 internal abstract class TunesItem : ActionItem
@@ -16,5 +14,11 @@ internal abstract class TunesItem : ActionItem
     protected override void GetDataRaw(ref string Group, ref string PathItem)
     {
         
+    }
+    /// <summary>
+    /// Rows that only show do nothing when triggered.
+    /// </summary>
+    public override void Execute(ref bool HideOnExecute)
+    {
     }
 }

@@ -37,9 +37,8 @@ namespace FARRTunes.Lists
         public virtual int GetActionsCount(string KeyKeywords)
         {
             KeyKeywords = GetSearch(KeyKeywords);
-            // The filter text is not lowercased here, so typed capitals match nothing.
             foreach (global::FARRTunes.Actions.ActionItem action in SourceList)
-                if (action.Caption.ToLower().Contains(KeyKeywords))
+                if (action.Caption.ToLower().Contains(KeyKeywords.ToLower()))
                     this.Add(action);
 
             return this.Count;
@@ -68,7 +67,7 @@ namespace FARRTunes.Lists
         }
         public virtual FARRPlugin.FARRPluginBase.EResultsAvailableState ResultsType
         {
-            get { return FARRPlugin.FARRPluginBase.EResultsAvailableState.Exist ; }
+            get { return FARRPlugin.FARRPluginBase.EResultsAvailableState.ItemResults ; }
         }
 
         public List<global::FARRTunes.Actions.ActionItem> SourceList
