@@ -20,7 +20,7 @@ public class SuggestTests : IDisposable
     public SuggestTests()
     {
         string words = Path.Combine(RunningProgram.NewFolder(), "words.txt");
-        File.WriteAllText(words, "laptop\t52000000\nlaptop deals\t23500000\nlapland\t4100000\nlanguage\t88000000\nrock & roll\t8000000\n");
+        File.WriteAllText(words, "laptop\t52000000\nlaptop deals\t23500000\nlapland\t4100000\nlanguage\t88000000\nrock & roll #1\t8000000\n");
         m_Server = new RunningProgram(Path.Combine(RunningProgram.Root, "stubs", "SuggestServer", "bin", "SuggestServer.exe"), "0 \"" + words + "\"");
         m_Server.WaitFor("listening on ");
         m_Proxy = Regex.Match(m_Server.Output, "http://127.0.0.1:[0-9]+/").Value;
@@ -65,7 +65,7 @@ public class SuggestTests : IDisposable
     {
         // No service listens behind this proxy, so any request would fail.
         Assert.Contains("> gs\n[searchstatechanged]\n1.       |  | http://www.google.com/search?q= | ", Host("http://127.0.0.1:1/", "gs\n"));
-        Assert.Contains("| http://www.google.com/search?q=rock+%26+roll | ", Host(m_Proxy, "gs rock & roll\n"));
+        Assert.Contains("| http://www.google.com/search?q=rock+%26+roll+%231 | ", Host(m_Proxy, "gs rock & roll #\n"));
     }
 
     [Fact]
