@@ -71,7 +71,8 @@ public class CalendarTests
         }
         string options = File.ReadAllText(Path.Combine(m_Plugin, "CalendarOptions.dat"));
         Assert.Contains("<Username>ann</Username>", options);
-        Assert.Contains("<Password>secret</Password>", options);
+        Assert.Contains("<ProtectedPassword>", options);
+        Assert.DoesNotContain("secret", options);
         Assert.Contains("<Url>" + new Uri(home).AbsoluteUri + "</Url>", options);
         Assert.Contains("<CurrentURI>" + new Uri(home).AbsoluteUri + "</CurrentURI>", options);
 
@@ -106,6 +107,18 @@ public class CalendarTests
         string cache = File.ReadAllText(Cache);
         Assert.True(cache.IndexOf("Lunch with Bob") < cache.IndexOf("Dentist"));
         Assert.DoesNotContain("Far away", cache);
+    }
+
+    [Fact]
+    public void CalendarThatCannotBeReadEndsOnlyTheRefresh()
+    {
+        string missing = Path.Combine(m_Plugin, "missing.txt");
+        Options(missing, missing);
+        using (RunningProgram host = RunningProgram.Host(m_Plugin))
+        {
+            host.Send("gcal\n");
+            Assert.Equal("> gcal\n[searchstatechanged]\n", host.Finish());
+        }
     }
 
     [Fact]

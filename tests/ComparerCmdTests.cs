@@ -153,6 +153,11 @@ public class ComparerCmdTests
         Assert.Contains("Lines:\t1\n", output);
         Assert.Contains("Size:\t6\n", output);
         Assert.DoesNotContain("Size in KB:", output);
+
+        Write("README", "hello\n");
+        output = Report("README");
+        Assert.Single(Plugins(output));
+        Assert.Contains("Size:\t6\n", output);
     }
 
     [Fact]

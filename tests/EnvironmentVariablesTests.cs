@@ -68,8 +68,9 @@ public class EnvironmentVariablesTests
     {
         string name = "FARRTEST_" + new string('L', 1100);
         string output = Host("%" + name + "\n", name, m_Home);
-        // FARRHost hands buffers of 1024 bytes; after the results UnlockResults announces a change.
-        Assert.Contains("\n1. %" + name.Substring(0, 1023) + " | " + m_Home + " |", output);
+        // FARRHost hands buffers of 1024 bytes, the last one the terminator; after the results
+        // UnlockResults announces a change.
+        Assert.Contains("\n1. %" + name.Substring(0, 1022) + " | " + m_Home + " |", output);
         Assert.EndsWith(" | " + Plugin + "\n[searchstatechanged]\n", output);
     }
 
@@ -90,7 +91,7 @@ public class EnvironmentVariablesTests
         using (RunningProgram host = RunningProgram.Host(Folder))
         {
             string message = RunningProgram.CloseMessageBox();
-            Assert.StartsWith("init failed", host.Finish());
+            Assert.Equal("init failed\n", host.Finish());
             return message;
         }
     }

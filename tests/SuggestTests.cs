@@ -86,6 +86,7 @@ public class SuggestTests : IDisposable
                     "<CompleteSuggestion><suggestion data=\"alpha\"/><num_queries int=\"0\"/></CompleteSuggestion>" +
                     "<CompleteSuggestion><suggestion data=\"beta\"/><num_queries int=\"5\"/></CompleteSuggestion>" +
                     "<CompleteSuggestion><suggestion data=\"alpha\"/><num_queries int=\"7\"/></CompleteSuggestion>" +
+                    "<CompleteSuggestion><suggestion data=\"beta\"/><num_queries int=\"9\"/></CompleteSuggestion>" +
                     "<spelling_suggestion data=\"&lt;b&gt;&lt;i&gt;gamma&lt;/i&gt;&lt;/b&gt;\"/></toplevel>");
                 stream.Write(reply, 0, reply.Length);
             }

@@ -112,6 +112,16 @@ public class TunesTests
     }
 
     [Fact]
+    public void LyricsAndProgressAreEmptyWithNoTrackOrNoLength()
+    {
+        Library("track\tQueen\tSilence\t0\t0\t0\t" + DaysAgo(1) + "\t\t");
+        string output = Host("tns current\ntns current lyrics\ntns search silence\n!1\ntns current\n");
+        Assert.Contains("> tns current\n[searchstatechanged]\n1. iTunes stopped - Play a song or a playlist (cur) |", output);
+        Assert.Contains("> tns current lyrics\n[searchstatechanged]\n[window.richeditmode] \n[statusbar] Lyrics\n1. Lyrics |", output);
+        Assert.Equal(2, output.Split('\n').Count(line => line.StartsWith("4. " + new string('_', 50) + " |")));
+    }
+
+    [Fact]
     public void RatingStoresTheStarsTimesTwenty()
     {
         string output = Host("tns\n!2\ntns current rate\n!2\ntns current\n");

@@ -50,7 +50,7 @@ namespace ComparerCmd
         private IntPtr pAddressOfFunctionToCall;
         public List<PlugField> plugFieldsList;
 
-        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)]
         private delegate int ContentGetSupportedField(int FieldIndex, StringBuilder FieldName, StringBuilder Units, int maxlen);
         private delegate int ContentGetValue(String FileName, int FieldIndex, int UnitIndex, [MarshalAs(UnmanagedType.LPArray)] byte[] bajty, int maxlen, int flags);
         private delegate void ContentGetDetectString([MarshalAs(UnmanagedType.LPArray)] byte[] detstr, int maxlen);
@@ -250,7 +250,7 @@ namespace ComparerCmd
                             case (int)Fields.ft_numeric_floating:
                                 try
                                 {
-                                    float fc = BitConverter.ToSingle(b, 0);
+                                    double fc = BitConverter.ToDouble(b, 0);
                                     result = fc.ToString();
                                 }
                                 catch {

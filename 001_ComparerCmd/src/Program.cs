@@ -165,10 +165,10 @@ namespace ComparerCmd
             CreateGeneralInfo(filename);
 
                 string finfo = filename;
-                // The extension is everything from the last dot in the full argument. For example,
-                // "C:\data\report.txt" gives ".txt", which ReadPlugins then looks for in each
-                // entry's extension list.
-                finfo = finfo.Remove(0, finfo.LastIndexOf("."));
+                // The extension is everything from the last dot in the file's name, or empty where
+                // the name has none. For example, "C:\data\report.txt" gives ".txt", which
+                // ReadPlugins then looks for in each entry's extension list.
+                finfo = Path.GetExtension(finfo);
                 setc.ReadPlugins(finfo);
                 // With "-a", every .wdx file under plugsdir and its subfolders is added unless the
                 // same path, ignoring case, is already configured. Its "*;" field list selects all

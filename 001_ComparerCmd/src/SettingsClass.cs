@@ -68,7 +68,7 @@ namespace ComparerCmd
                 else
                 {
                     plugsdir = PlugPathToPlugins(myplugsdir);
-                    plugsdir = AppPathToExe(myplugsdir);
+                    plugsdir = AppPathToExe(plugsdir);
                 }
             }
             else
@@ -118,8 +118,9 @@ namespace ComparerCmd
                         string ext = inifile.GetString("Plugins", "Extensions" + a.ToString(), "");
                         // The extension, prefixed with "*", is searched for as a substring
                         // ignoring case, so ".txt" matches "*.log;*.TXT". An entry containing
-                        // "*.*" matches every file. Entries with an empty Path are skipped.
-                        if ((ext.ToUpper().Contains("*" + extension.ToUpper()) || ext.Contains("*.*")))
+                        // "*.*" matches every file, and is the only match for a file without an
+                        // extension. Entries with an empty Path are skipped.
+                        if (((extension != "" && ext.ToUpper().Contains("*" + extension.ToUpper())) || ext.Contains("*.*")))
                         {
                             string pluglocation = inifile.GetString("Plugins", "Path" + a.ToString(), "");
                             if (!pluglocation.Equals(""))

@@ -26,13 +26,13 @@ public class FARRPluginRCW
         FARRPluginBase.m_ExecuteCommandCallback = ExecuteCommand;
     }
     /// <summary>
-    /// Loading is deferred to the first init call; if loading failed, PluginRCW stays null and Init
-    /// throws here.
+    /// Loading is deferred to the first init call; if loading failed, PluginRCW stays null and init
+    /// reports failure.
     /// </summary>
     public static int MyPlugin_DoInitRCW()
     {
         LoadPlugin();
-        return PluginRCW.Init() ? 1 : 0;
+        return PluginRCW != null && PluginRCW.Init() ? 1 : 0;
     }
         public static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
     {
@@ -152,8 +152,7 @@ public class FARRPluginRCW
         iconfile="";
 
 
-        // Score is fetched but not written back through scorep; only the strings, post-processing
-        // mode and entry type reach the caller.
+        // The strings, post-processing mode, score and entry type all reach the caller.
         PluginRCW.GetItemResultByIndex(resultindex, ref path, ref caption, ref group, ref iconfile, ref resultpostprocmode, ref score, ref entrytype);
         ToCharPointer(path, destbuf_path, maxlen);
         ToCharPointer(caption,destbuf_caption,maxlen);
@@ -161,6 +160,7 @@ public class FARRPluginRCW
         ToCharPointer(iconfile,destbuf_iconfilename,maxlen);
         *(int*)resultpostprocmodep =(int)resultpostprocmode;
         *(int*)entrytypep = (int)entrytype;
+        *scorep = score;
 
         // Always reports success, whatever the plugin does with the index.
         return 1;
@@ -180,12 +180,13 @@ public class FARRPluginRCW
     }
     /// <summary>
     /// Converts to the ANSI code page before copying, so characters outside it are lost; at most
-    /// MaxLen bytes are copied, so a string of MaxLen bytes or more ends without a terminator.
+    /// MaxLen - 1 bytes are kept, so the last byte of the buffer always ends the string.
     /// </summary>
     unsafe static private void ToCharPointer(string Source,sbyte * Destination,int MaxLen)
     {
         IntPtr sourceptr=Marshal.StringToHGlobalAnsi(Source);
         Module1.strncpy(Destination,(sbyte*)sourceptr.ToPointer(),(uint)MaxLen);
+        Destination[MaxLen - 1] = 0;
         Marshal.FreeHGlobal(sourceptr);
     }
     private static void LoadPlugin()

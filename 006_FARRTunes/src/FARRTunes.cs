@@ -123,9 +123,11 @@ namespace FARRTunes
                 // items afterwards.
                 ClearTemporaryItems();
 
-                // Without a match, m_CurrentList stays null and SearchStateChanged is not raised.
+                // Without a match, m_CurrentList stays null, no results are reported and
+                // SearchStateChanged is not raised.
                 m_CurrentList = null;
-                m_ResultsAvailableState = EResultsAvailableState.ItemResults;
+                m_ResultsAmount = 0;
+                m_ResultsAvailableState = EResultsAvailableState.None;
                 foreach (Lists.ActionsList actionlist in m_ActionLists)
                 {
                     // The longest matching trigger wins. For "tns current rate 3", the patterns

@@ -15,7 +15,7 @@
 static const struct { const char *name; const char *units; int type; } fields[] = {
     { "Lines", "", 1 },                        /* 32-bit number */
     { "Size", "", 2 },                         /* 64-bit number */
-    { "Size in KB", "", 3 },                   /* floating */
+    { "Size in KB", "", 3 },                   /* floating, a 64-bit double */
     { "Modified date", "", 4 },                /* date: year, month, day */
     { "Modified time", "", 5 },                /* time: hour, minute, second */
     { "Empty", "", 6 },                        /* boolean */
@@ -86,7 +86,7 @@ int ContentGetValue(const char *FileName, int FieldIndex, int UnitIndex, void *F
         }
     case 2:
         {
-            float kb = size / 1024.0f;
+            double kb = size / 1024.0;
             memcpy(FieldValue, &kb, sizeof(kb));
             break;
         }

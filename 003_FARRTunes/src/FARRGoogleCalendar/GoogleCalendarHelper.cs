@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
@@ -101,10 +103,23 @@ namespace FARRGoogleCalendar
             set { m_Username = value; }
         }
 
+        /// <summary>
+        /// Kept in memory only; the file holds ProtectedPassword.
+        /// </summary>
+        [XmlIgnore]
         public string Password
         {
             get { return m_Password; }
             set { m_Password = value; }
+        }
+
+        /// <summary>
+        /// The password encrypted for the current Windows user (DPAPI), in base64.
+        /// </summary>
+        public string ProtectedPassword
+        {
+            get { return m_Password == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(m_Password), null, DataProtectionScope.CurrentUser)); }
+            set { m_Password = value == null ? null : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser)); }
         }
 
         public string CurrentURI

@@ -20,7 +20,7 @@ namespace FARRTunes.Lists
         public GoogleCalendar(): base("^gcal")
         {
             this.RefreshThread = new System.Threading.Thread(
-                new System.Threading.ThreadStart(this.RefreshCache)
+                new System.Threading.ThreadStart(this.RefreshCacheInBackground)
             );
             
             this.InitCache();
@@ -49,12 +49,25 @@ namespace FARRTunes.Lists
             }
             else if ( this.RefreshThread.ThreadState != ThreadState.Running ) {
                 this.RefreshThread = new System.Threading.Thread(
-                    new System.Threading.ThreadStart(this.RefreshCache)
+                    new System.Threading.ThreadStart(this.RefreshCacheInBackground)
                 );
                 this.RefreshThread.Start();
             }
             
             this.LoadFromCache();
+        }
+        
+        /// <summary>
+        /// On the worker thread an exception would end the launcher's process, so there it only
+        /// ends the refresh.
+        /// </summary>
+        private void RefreshCacheInBackground()
+        {
+            try {
+                this.RefreshCache();
+            }
+            catch (Exception) {
+            }
         }
         
         private void RefreshCache()
@@ -117,11 +130,10 @@ namespace FARRTunes.Lists
                 
                 try {
                     lock (this.FileLock) {
-                        TextReader tr = new StreamReader(Path);
-                        
-                        XmlSerializer XS = new XmlSerializer( Contents.GetType() );
-                        Contents = (List<EventStruct>) XS.Deserialize(tr);
-                        tr.Close();
+                        using (TextReader tr = new StreamReader(Path)) {
+                            XmlSerializer XS = new XmlSerializer( Contents.GetType() );
+                            Contents = (List<EventStruct>) XS.Deserialize(tr);
+                        }
                     }
                 }
                 catch (Exception e) {

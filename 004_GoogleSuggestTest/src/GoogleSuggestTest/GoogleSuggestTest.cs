@@ -43,10 +43,11 @@ namespace GoogleSuggestTest
                     xreader.Read();
                     long cnt = Convert.ToInt64(xreader.GetAttribute("int"));
 
-                    // A repeated suggestion whose stored count is zero takes the new count.
+                    // A repeated suggestion whose stored count is zero takes the new count; one
+                    // that already has a count keeps it.
                     if (keysToValues.ContainsKey(val) && keysToValues[val].Count == 0)
                         keysToValues[val].Count = cnt;
-                    else
+                    else if (!keysToValues.ContainsKey(val))
                         keysToValues.Add(val, new GoogleSuggestItem(val, cnt));
                 }
                 if (xreader.Name.Equals("spelling_suggestion"))

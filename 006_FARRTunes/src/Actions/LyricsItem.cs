@@ -11,10 +11,11 @@ namespace FARRTunes.Actions
         protected override void GetDataRaw(ref string Group, ref string PathItem)
         {
             iTunesApp iTunes = TunesHelper.GetTunesCom();
-            // The cast gives access to the Lyrics property.
+            // The cast gives access to the Lyrics property. With no track, or a track that is not a
+            // file, there are no lyrics to show.
             IITFileOrCDTrack Track = iTunes.CurrentTrack as IITFileOrCDTrack;
 
-            FARRTunes.Instance.ExecuteFARRCommand("window.richeditmode", Track.Lyrics);
+            FARRTunes.Instance.ExecuteFARRCommand("window.richeditmode", Track != null ? Track.Lyrics : "");
             FARRTunes.Instance.ExecuteFARRCommand("statusbar", "Lyrics");
         }
 

@@ -1,3 +1,5 @@
+using iTunesLib;
+
 namespace FARRTunes.Actions
 {
     /// <summary>
@@ -14,8 +16,11 @@ namespace FARRTunes.Actions
 
         public override void Execute(ref bool HideOnExecute)
         {
-            // For example, 4 stars is stored as 80 on the iTunes 0-100 scale.
-            TunesHelper.GetTunesCom().CurrentTrack.Rating = m_Rating * 20;
+            // For example, 4 stars is stored as 80 on the iTunes 0-100 scale. With no track there is
+            // nothing to rate.
+            IITTrack Track = TunesHelper.GetTunesCom().CurrentTrack;
+            if (Track != null)
+                Track.Rating = m_Rating * 20;
         }
 
         public override string CaptionRaw

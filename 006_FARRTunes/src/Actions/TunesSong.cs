@@ -93,9 +93,10 @@ namespace FARRTunes.Actions
             DeleteFile(Iconfile);
             Track.Artwork[1].SaveArtworkToFile(TempName);
 
-            Bitmap b = new Bitmap(TempName);
             // The file gets an .ico name but holds bitmap data.
-            ResizeBitmap(b, 32, 32).Save(Iconfile, ImageFormat.Bmp);
+            using (Bitmap b = new Bitmap(TempName))
+            using (Bitmap Resized = ResizeBitmap(b, 32, 32))
+                Resized.Save(Iconfile, ImageFormat.Bmp);
 
             return Iconfile;
         }
