@@ -126,8 +126,7 @@ namespace FARRTunes
                 // Without a match, m_CurrentList stays null, no results are reported and
                 // SearchStateChanged is not raised.
                 m_CurrentList = null;
-                m_ResultsAmount = 0;
-                m_ResultsAvailableState = EResultsAvailableState.None;
+                ClearResults();
                 foreach (Lists.ActionsList actionlist in m_ActionLists)
                 {
                     // The longest matching trigger wins. For "tns current rate 3", the patterns
