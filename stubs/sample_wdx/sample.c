@@ -1,6 +1,6 @@
 /*
  * Sample content plugin (.wdx) standing in for third-party ones: ComparerCmd loads it through
- * the loader stand-in and reads its fields. It exports the two calls that Plugu.cs makes and
+ * the loader stand-in and reads its fields. It exports the two calls that Plugin.cs makes and
  * computes one field of each type that Plugin.GetValue decodes from the file it is asked about.
  */
 #include <stdio.h>

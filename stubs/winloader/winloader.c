@@ -1,6 +1,6 @@
 /*
  * Stand-in for the three Windows loader calls (kernel32's LoadLibrary, GetProcAddress and
- * FreeLibrary) that ComparerCmd's Plugu.cs makes, over the POSIX dynamic loader. ComparerCmd's
+ * FreeLibrary) that ComparerCmd's Plugin.cs makes, over the POSIX dynamic loader. ComparerCmd's
  * App.config maps kernel32.dll to this library with a Mono dllmap.
  */
 #include <dlfcn.h>
