@@ -57,7 +57,7 @@ namespace ComparerCmd
 
 
 
-        public enum Fields
+        public enum FieldType
         {
             ft_nomorefields = 0,
             ft_numeric_32 = 1,
@@ -120,8 +120,7 @@ namespace ComparerCmd
         {
             try
             {
-                Boolean result = NativeMethods.FreeLibrary(pDll);
-                return result;
+                return NativeMethods.FreeLibrary(pDll);
             }
             catch (Exception e)
             {
@@ -144,11 +143,10 @@ namespace ComparerCmd
                     // The first byte is set to zero so the buffer reads as an empty string if the
                     // plugin writes nothing.
                     b[0] = 0;
-                    getDetectStringFun(b, 1024);
+                    getDetectStringFun(b, MAX_PATH);
                     // The whole 1024-byte buffer is decoded with the system ANSI code page, so any
                     // trailing zero bytes remain in the string.
-                    String detectStr = System.Text.Encoding.Default.GetString(b);
-                    return detectStr;
+                    return System.Text.Encoding.Default.GetString(b);
                 }
             }
             return "";
@@ -170,22 +168,22 @@ namespace ComparerCmd
                         ContentGetSupportedField supField = (ContentGetSupportedField)Marshal.GetDelegateForFunctionPointer(pAddressOfFunctionToCall, typeof(ContentGetSupportedField));
 
                         Int32 fieldIndex = 0;
-                        Int32 k = 1024;
+                        Int32 maxlen = MAX_PATH;
                         StringBuilder cellVal = new StringBuilder(String.Empty);
                         StringBuilder fieldUnits = new StringBuilder(String.Empty);
-                        cellVal.Capacity = 1024;
-                        fieldUnits.Capacity = 1024;
+                        cellVal.Capacity = MAX_PATH;
+                        fieldUnits.Capacity = MAX_PATH;
                         Int32 rc = 0;
                         // Fields are queried by index from 0 upward until the plugin returns a
                         // value of 0 or less, which ends the list. A positive return is the
                         // field's type code and is stored as PlugField._type, so indexes in
                         // plugFieldsList match the plugin's own field indexes.
-                        while ((rc = supField(fieldIndex, cellVal, fieldUnits, k)) > 0)
+                        while ((rc = supField(fieldIndex, cellVal, fieldUnits, maxlen)) > 0)
                         {
                             // Each line holds the name, units, buffer length and type code,
                             // separated by tabs.
-                            lines = lines + cellVal + "\t" + fieldUnits + "\t" + k.ToString() + "\t" + rc.ToString() + "\r\n";
-                            plugFieldsList.Add(new PlugField(cellVal.ToString(), k, rc, fieldUnits.ToString()));
+                            lines = lines + cellVal + "\t" + fieldUnits + "\t" + maxlen.ToString() + "\t" + rc.ToString() + "\r\n";
+                            plugFieldsList.Add(new PlugField(cellVal.ToString(), maxlen, rc, fieldUnits.ToString()));
                             fieldIndex++;
                         }
                     }
@@ -201,12 +199,12 @@ namespace ComparerCmd
 
         public String GetValue(int nr, String file)
         {
-            // Each field's length comes from the k passed to the plugin during enumeration. A zero
+            // Each field's length comes from the maxlen passed to the plugin during enumeration. A zero
             // is replaced with 1024 so the buffer is never empty and b[0] can be written.
             int _max = plugFieldsList[nr]._max;
             if (_max == 0)
             {
-                _max = 1024;
+                _max = MAX_PATH;
             }
             int _type = plugFieldsList[nr]._type;
 
@@ -230,24 +228,24 @@ namespace ComparerCmd
                     {
                         switch (_type)
                         {
-                            case (int)Fields.ft_nomorefields:
+                            case (int)FieldType.ft_nomorefields:
                                 result = "not a String (ft_nomorefields)";
                                 break;
-                            case (int)Fields.ft_string:
+                            case (int)FieldType.ft_string:
                                 // The whole buffer is decoded, including the bytes after the
                                 // terminating zero, so the string carries trailing null
                                 // characters.
                                 result = System.Text.Encoding.Default.GetString(b);
                                 break;
-                            case (int)Fields.ft_numeric_32:
+                            case (int)FieldType.ft_numeric_32:
                                 Int32 ic = BitConverter.ToInt32(b, 0);
                                 result = ic.ToString();
                                 break;
-                            case (int)Fields.ft_numeric_64:
+                            case (int)FieldType.ft_numeric_64:
                                 Int64 lc = BitConverter.ToInt64(b, 0);
                                 result = lc.ToString();
                                 break;
-                            case (int)Fields.ft_numeric_floating:
+                            case (int)FieldType.ft_numeric_floating:
                                 try
                                 {
                                     double fc = BitConverter.ToDouble(b, 0);
@@ -257,7 +255,7 @@ namespace ComparerCmd
                                     result = "not a String (ft_numeric_floating)";
                                 }
                                 break;
-                            case (int)Fields.ft_date:
+                            case (int)FieldType.ft_date:
                                 {
                                     try
                                     {
@@ -278,7 +276,7 @@ namespace ComparerCmd
                                     }
                                     break;
                                 }
-                            case (int)Fields.ft_time:
+                            case (int)FieldType.ft_time:
                                 {
                                     try
                                     {
@@ -293,11 +291,11 @@ namespace ComparerCmd
                                     }
                                     break;
                                 }
-                            case (int)Fields.ft_boolean:
+                            case (int)FieldType.ft_boolean:
                                 Boolean bc = BitConverter.ToBoolean(b, 0);
                                 result = bc.ToString();
                                 break;
-                            case (int)Fields.ft_multiplechoice:
+                            case (int)FieldType.ft_multiplechoice:
                                 {
                                     try
                                     {
@@ -308,8 +306,8 @@ namespace ComparerCmd
                                         // example, units "Low|Mid|High" with a non-zero value at
                                         // index 1 give "Mid". If no choice is non-zero, the result
                                         // stays empty.
-                                        String[] m_units = plugFieldsList[nr]._units.Split('|'); 
-                                        for (int j = 0; j < m_units.Length; j++)
+                                        String[] units = plugFieldsList[nr]._units.Split('|'); 
+                                        for (int j = 0; j < units.Length; j++)
                                         {
                                             // This reuses the buffer from the first call, so each
                                             // call overwrites the previous value.
@@ -321,7 +319,7 @@ namespace ComparerCmd
                                                 {
                                                     continue;
                                                 }
-                                                result = m_units[j];
+                                                result = units[j];
                                                 break;
                                             }
                                             else
@@ -337,7 +335,7 @@ namespace ComparerCmd
                                     }
                                     break;
                                 }
-                            case (int)Fields.ft_fulltext:
+                            case (int)FieldType.ft_fulltext:
                                 {
                                     try
                                     {
@@ -348,7 +346,6 @@ namespace ComparerCmd
                                         // fallback text.
                                         result = result.Substring(0, 256 );                                        
                                         result = result.Replace("\r\n", " ");                                       
-                                        result = result.ToString();
                                     }
                                     catch (Exception ee)
                                     {                                      
@@ -356,7 +353,7 @@ namespace ComparerCmd
                                     }
                                     break;
                                 }
-                            // Type code 10 is read as a FILETIME structure, which the Fields enum
+                            // Type code 10 is read as a FILETIME structure, which the FieldType enum
                             // does not list.
                             case 10:
                                 {

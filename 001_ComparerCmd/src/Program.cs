@@ -164,12 +164,10 @@ namespace ComparerCmd
             }
             CreateGeneralInfo(filename);
 
-                string finfo = filename;
                 // The extension is everything from the last dot in the file's name, or empty where
                 // the name has none. For example, "C:\data\report.txt" gives ".txt", which
                 // ReadPlugins then looks for in each entry's extension list.
-                finfo = Path.GetExtension(finfo);
-                setc.ReadPlugins(finfo);
+                setc.ReadPlugins(Path.GetExtension(filename));
                 // With "-a", every .wdx file under plugsdir and its subfolders is added unless the
                 // same path, ignoring case, is already configured. Its "*;" field list selects all
                 // fields.
@@ -208,10 +206,9 @@ namespace ComparerCmd
             {
                 //HTML version
                 FileInfo firstfi = new FileInfo(firstFile);
-                Assembly myAssembly = Assembly.GetExecutingAssembly();
                 twhtml.WriteLine("<tr>\r\n<th colspan=\"2\">" + "General" + "</th>\r\n</tr>");
-                twhtml.WriteLine("<tr><td>" + "Name" + "</td><td>" + WebUtility.HtmlEncode(firstfi.Name.ToString()) + "</td></tr>");
-                twhtml.WriteLine("<tr><td>" + "Path" + "</td><td>" + WebUtility.HtmlEncode(firstfi.DirectoryName.ToString()) + "</td></tr>");
+                twhtml.WriteLine("<tr><td>" + "Name" + "</td><td>" + WebUtility.HtmlEncode(firstfi.Name) + "</td></tr>");
+                twhtml.WriteLine("<tr><td>" + "Path" + "</td><td>" + WebUtility.HtmlEncode(firstfi.DirectoryName) + "</td></tr>");
                 twhtml.WriteLine("<tr><td>" + "Size" + "</td><td>" + firstfi.Length.ToString() + "b" + "</td></tr>");
                 twhtml.WriteLine("<tr><td>" + "Attributes" + "</td><td>" + firstfi.Attributes.ToString() + "</td></tr>");
                 twhtml.WriteLine("<tr><td>" + "Created" + "</td><td>" + firstfi.CreationTime.ToString() + "</td></tr>");
@@ -229,8 +226,8 @@ namespace ComparerCmd
                 Console.WriteLine("========================================");
                 Console.WriteLine("General");
                 Console.WriteLine("========================================");
-                Console.WriteLine("Name:\t" + firstfi.Name.ToString());
-                Console.WriteLine("Path:\t" + firstfi.DirectoryName.ToString());
+                Console.WriteLine("Name:\t" + firstfi.Name);
+                Console.WriteLine("Path:\t" + firstfi.DirectoryName);
                 Console.WriteLine("Size:\t" + firstfi.Length.ToString() + " b");
                 Console.WriteLine("Attributes:\t" + firstfi.Attributes.ToString());
                 Console.WriteLine("Created:\t" + firstfi.CreationTime.ToString());
