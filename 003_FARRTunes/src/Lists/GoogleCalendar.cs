@@ -17,7 +17,7 @@ namespace FARRTunes.Lists
         private System.Threading.ReaderWriterLock FileLock = new System.Threading.ReaderWriterLock();
         
         
-        public GoogleCalendar(): base("^gcal")
+        public GoogleCalendar(): base(Constants.BaseRegEx)
         {
             this.RefreshThread = new System.Threading.Thread(
                 new System.Threading.ThreadStart(this.RefreshCacheInBackground)
@@ -75,33 +75,32 @@ namespace FARRTunes.Lists
             // Builds the full list before taking the lock, so the cache file is rewritten whole
             // and never holds a partial result. An exception from any calendar query aborts the
             // refresh and leaves the old file in place.
-            List<EventStruct> FeedContents = new List<EventStruct>() {};
+            List<EventStruct> FeedContents = new List<EventStruct>();
             
             foreach (CalendarURL Entry in global::FARRGoogleCalendar.CalendarHelper.Options.CalendarURIs) {
-                Google.GData.Calendar.EventQuery GData = new EventQuery();
+                EventQuery EventsQuery = new EventQuery();
                 
                 //http://code.google.com/apis/calendar/data/1.0/developers_guide_dotnet.html#ListingEvents
-                Uri UPIUri = new Uri(Entry.Url);
-                GData.Uri = UPIUri;
+                EventsQuery.Uri = new Uri(Entry.Url);
                 // The window is the next 14 days from now, taken when the query is built, so every
                 // refresh moves it forward.
-                GData.StartTime = System.DateTime.Now;
-                GData.EndTime = System.DateTime.Now.AddDays(14);
-                GData.SortOrder = Google.GData.Calendar.CalendarSortOrder.ascending;
+                EventsQuery.StartTime = System.DateTime.Now;
+                EventsQuery.EndTime = System.DateTime.Now.AddDays(14);
+                EventsQuery.SortOrder = Google.GData.Calendar.CalendarSortOrder.ascending;
                 
-                EventFeed GFeed = global::FARRGoogleCalendar.CalendarHelper.Calendar.Query(GData);
+                EventFeed Feed = global::FARRGoogleCalendar.CalendarHelper.Calendar.Query(EventsQuery);
                 
-                foreach (EventEntry Event in GFeed.Entries) {
-                    EventStruct Entry2 = new EventStruct();
+                foreach (EventEntry Event in Feed.Entries) {
+                    EventStruct CachedEvent = new EventStruct();
                     
                     // Only the first time slot and the first link are kept, and an event without
                     // either throws here.
-                    Entry2.StartTime = Event.Times[0].StartTime;
-                    Entry2.EndTime   = Event.Times[0].EndTime;
-                    Entry2.Title     = Event.Title.Text;
-                    Entry2.URL       = Event.Links[0].HRef.Content;
+                    CachedEvent.StartTime = Event.Times[0].StartTime;
+                    CachedEvent.EndTime   = Event.Times[0].EndTime;
+                    CachedEvent.Title     = Event.Title.Text;
+                    CachedEvent.URL       = Event.Links[0].HRef.Content;
                     
-                    FeedContents.Add(Entry2);
+                    FeedContents.Add(CachedEvent);
                 }
             }
             
@@ -112,7 +111,7 @@ namespace FARRTunes.Lists
             
             // The same lock is taken by LoadFromCache, so a read never meets a half-written file.
             lock (this.FileLock) {
-                TextWriter tw = new StreamWriter( Constants.GetLocalPath("CalendarEvents.dat") );
+                TextWriter tw = new StreamWriter( Constants.GetLocalPath(Constants.CacheFile) );
                 XmlSerializer XS = new XmlSerializer( FeedContents.GetType() );
                 
                 XS.Serialize(tw, FeedContents);
@@ -122,7 +121,7 @@ namespace FARRTunes.Lists
         
         private void LoadFromCache()
         {
-            string Path = Constants.GetLocalPath("CalendarEvents.dat");
+            string Path = Constants.GetLocalPath(Constants.CacheFile);
             
             if ( File.Exists(Path) )
             {
