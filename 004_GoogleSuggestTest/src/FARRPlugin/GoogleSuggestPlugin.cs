@@ -10,7 +10,7 @@ namespace FARRPlugin
     /// Launcher plug-in that turns the text after the "gs" prefix into web search suggestions, each
     /// of which opens that search in the browser.
     /// </summary>
-    public class WindowsMessengerPlugin : FARRPluginBase
+    public class GoogleSuggestPlugin : FARRPluginBase
     {
         protected override void
         SetGeneralInfoParameters(ref string DisplayName, ref string VersionString, 
