@@ -56,24 +56,3 @@ public struct HWND__
 {
     int unused;
 }
-
-static class Module1
-{
-    /// <summary>
-    /// C's strncpy: copies at most Count bytes, stops at the source's terminator and fills the rest
-    /// of the Count bytes with zeros.
-    /// </summary>
-    unsafe public static sbyte* strncpy(sbyte* Destination, sbyte* Source, uint Count)
-    {
-        uint i = 0;
-        for (; i < Count && Source[i] != 0; i++)
-        {
-            Destination[i] = Source[i];
-        }
-        for (; i < Count; i++)
-        {
-            Destination[i] = 0;
-        }
-        return Destination;
-    }
-}

@@ -37,7 +37,6 @@ public class FARRPluginRCW
         public static Assembly OnAssemblyResolve(object sender, ResolveEventArgs args)
     {
         String AssemblyPath=null;
-        Assembly AssemblyLoaded;
 
         // Only the simple name before the first comma is kept, so version and culture are ignored
         // and whichever matching dll sits beside this bridge is loaded.
@@ -45,8 +44,7 @@ public class FARRPluginRCW
         AssemblyPath = AssemblyPath + ".dll";
         if (File.Exists(AssemblyPath))
         {
-            AssemblyLoaded = Assembly.LoadFile(AssemblyPath);
-            return AssemblyLoaded;
+            return Assembly.LoadFile(AssemblyPath);
         }
         else
         {
@@ -92,8 +90,7 @@ public class FARRPluginRCW
     }
     unsafe public static int PluginFunc_Inform_SearchBegins(sbyte* searchstring_raw, sbyte* searchstring_lc_nokeywords, int explicitinvocation)
     {
-        byte invoke=(explicitinvocation == 0) ? (byte)0 : (byte)1;
-        return PluginRCW.SearchBegins(new String(searchstring_raw),new String(searchstring_lc_nokeywords),(invoke == 0) ? false : true) ? 1 : 0;
+        return PluginRCW.SearchBegins(new String(searchstring_raw),new String(searchstring_lc_nokeywords),explicitinvocation != 0) ? 1 : 0;
     }
     unsafe public static int PluginFunc_Inform_RegexSearchMatch(sbyte* searchstring_raw, sbyte* searchstring_lc_nokeywords, int regexgroups, sbyte** regexcharps)
     {
@@ -128,8 +125,7 @@ public class FARRPluginRCW
     }
     public static int PluginFunc_Request_LockResults(int dolock)
     {
-        byte locked= (dolock== 0) ? (byte)0 : (byte)1;
-        return PluginRCW.Request_LockResults((locked == 0) ? false : true) ? 1 : 0;
+        return PluginRCW.Request_LockResults(dolock != 0) ? 1 : 0;
     }
     unsafe public static int PluginFunc_Request_ItemResultByIndex(int resultindex, sbyte* destbuf_path, sbyte* destbuf_caption, sbyte* destbuf_groupname, sbyte* destbuf_iconfilename, void** tagvoidpp, int maxlen, E_ResultPostProcessingT* resultpostprocmodep, int* scorep, E_EntryTypeT* entrytypep)
     {
@@ -185,20 +181,23 @@ public class FARRPluginRCW
     unsafe static private void ToCharPointer(string Source,sbyte * Destination,int MaxLen)
     {
         IntPtr sourceptr=Marshal.StringToHGlobalAnsi(Source);
-        Module1.strncpy(Destination,(sbyte*)sourceptr.ToPointer(),(uint)MaxLen);
+        strncpy(Destination,(sbyte*)sourceptr.ToPointer(),(UIntPtr)(uint)MaxLen);
         Destination[MaxLen - 1] = 0;
         Marshal.FreeHGlobal(sourceptr);
     }
+    /// <summary>
+    /// The C runtime's strncpy: copies at most Count bytes, stops at the source's terminator and
+    /// fills the rest of the Count bytes with zeros.
+    /// </summary>
+    [DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
+    unsafe static extern sbyte* strncpy(sbyte* Destination, sbyte* Source, UIntPtr Count);
     private static void LoadPlugin()
     {
         Assembly LoadedPluginAssembly;
-        Exception except;
         String PluginTypeName;
-        AppDomain LoadAssemblyDomain=null;
 
         PluginTypeName = null;
         LoadedPluginAssembly = null;
-        except = null;
 
 
         // Makes repeated init calls reuse the first instance.
@@ -209,10 +208,9 @@ public class FARRPluginRCW
         try
         {
              AssemblyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\";
-             LoadAssemblyDomain = AppDomain.CurrentDomain;
              // Registered before scanning so dependencies of plugin dlls in this folder resolve
              // during GetTypes.
-             LoadAssemblyDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
+             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(OnAssemblyResolve);
               
             PluginTypeName = "";
             LoadedPluginAssembly = GetPluginAssembly(ref PluginTypeName);
@@ -227,8 +225,7 @@ public class FARRPluginRCW
         }
         catch (Exception e)
         {
-            except = e;
-           MsgBox(except.ToString());
+           MsgBox(e.ToString());
         }        
     }
     private static Assembly GetPluginAssembly(ref String PluginTypeName)
