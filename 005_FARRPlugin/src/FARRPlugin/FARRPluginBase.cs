@@ -232,7 +232,7 @@ namespace FARRPlugin
             }
             // Only the first matching node is returned when several share the name.
             i.MoveNext();
-            return i.Current.Value.ToString();
+            return i.Current.Value;
         }
         /// <summary>
         /// Leaves the search state untouched; only the count and availability are reset.

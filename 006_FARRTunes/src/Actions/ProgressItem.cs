@@ -18,9 +18,7 @@ namespace FARRTunes.Actions
                 int percent = Track == null || Track.Duration == 0 ? 0 : Convert.ToInt32(TunesHelper.GetTunesCom().PlayerPosition / (double)Track.Duration * 100);
                 int Length = 50;
                 percent /= 2;
-                string Result = new string('#', percent) + new string('_', Length - percent);
-
-                return Result;
+                return new string('#', percent) + new string('_', Length - percent);
             }
         }
     }

@@ -24,8 +24,6 @@ namespace FARRTunes.Actions
         /// </summary>
         static TunesSong()
         {
-            m_TempPath = null;
-
             m_TempPath = Path.Combine(Path.GetDirectoryName(Assembly.GetCallingAssembly().Location), "Temp");
             Directory.CreateDirectory(m_TempPath);
 
